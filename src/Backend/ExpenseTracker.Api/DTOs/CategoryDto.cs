@@ -1,0 +1,4 @@
+namespace ExpenseTracker.Api.DTOs
+{
+    public record CreateCategoryDto(string Name, string Color);
+}

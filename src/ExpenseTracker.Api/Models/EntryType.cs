@@ -1,0 +1,3 @@
+namespace ExpenseTracker.Api.Models;
+
+public enum EntryType { INCOME, EXPENSE }
