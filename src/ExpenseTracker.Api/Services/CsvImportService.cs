@@ -160,8 +160,8 @@ public class CsvImportService
         }
 
         return new ImportResultDto(
-            Imported:    entriesToAdd.Count,
-            FailedCount: errors.Count,
+            ImportedCount: entriesToAdd.Count,
+            ErrorCount:    errors.Count,
             Errors:      errors);
     }
 

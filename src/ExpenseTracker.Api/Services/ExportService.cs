@@ -82,7 +82,7 @@ public class ExportService
 
         ws.Cells[ws.Dimension?.Address ?? "A1:E1"].AutoFitColumns();
 
-        return await package.GetAsByteArrayAsync();
+        return package.GetAsByteArray();
     }
 
     public static string GetFileName(int monthNumber, int year)
