@@ -18,10 +18,6 @@ public class ExportService
 
     public async Task<byte[]> ExportMonthAsync(Guid monthId, AppDbContext db)
     {
-        var month = await db.Months
-            .AsNoTracking()
-            .FirstOrDefaultAsync(m => m.Id == monthId);
-
         // Pull all entries for that month, sorted by date then createdAt
         var entries = await db.Entries
             .AsNoTracking()
